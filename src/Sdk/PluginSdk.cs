@@ -144,9 +144,8 @@ public class PluginContext
         get => _currentLanguage;
         set
         {
-            // Setting null when the language is already English still raises the event, since null
-            // differs from the stored value before it is replaced.
-            if (_currentLanguage != value)
+            // Null reads as English, so setting it while the language is English is no change.
+            if (_currentLanguage != (value ?? "English"))
             {
                 _currentLanguage = value ?? "English";
                 LanguageChanged?.Invoke(_currentLanguage);
