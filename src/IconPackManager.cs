@@ -170,9 +170,9 @@ public static class IconPackManager
 
                 foreach (var entry in archive.Entries)
                 {
-                    if (entry.FullName.Contains("..")) continue;
-                    // Entries are flattened to their file name, so same-named files in different
-                    // archive folders overwrite each other.
+                    if (entry.FullName.Contains("..") || entry.Name.Length == 0) continue;
+                    // Folder entries are skipped and file entries are flattened to their file name,
+                    // so same-named files in different archive folders overwrite each other.
                     string entryPath = Path.Combine(destDir, entry.Name);
                     entry.ExtractToFile(entryPath, overwrite: true);
                 }

@@ -66,6 +66,16 @@ public sealed class IconPackManagerTests : IDisposable
         Assert.Equal(6, files.Count);
         Assert.All(Images, image => Assert.Contains(image, files));
         Assert.DoesNotContain("stale.png", files);
+
+        string zipped = Path.Combine(_temp, "Neon.tdial");
+        using (var archive = ZipFile.Open(zipped, ZipArchiveMode.Create))
+        {
+            archive.CreateEntry("icons/");
+            using var writer = new StreamWriter(archive.CreateEntry("Neon.json").Open());
+            writer.Write("{\"Type\":\"IconPack\",\"Name\":\"Neon\"}");
+        }
+        Assert.True(await IconPackManager.ImportIconPackAsync(zipped));
+        Assert.Equal(new[] { "Neon.json" }, Directory.GetFiles(destination).Select(Path.GetFileName));
     }
 
     [Fact]
